@@ -200,7 +200,7 @@ namespace Zip
 		{
 			FastZip fastZip = new FastZip();
 			FastZip.ConfirmOverwriteDelegate confirmOverwriteDelegate = null;
-			fastZip.ExtractZip(filename, outputPath, FastZip.Overwrite.Always, confirmOverwriteDelegate, "", "");
+			fastZip.ExtractZip(filename, outputPath, FastZip.Overwrite.Always, confirmOverwriteDelegate, "", "", false);
 		}
 
 
