@@ -29,7 +29,7 @@ namespace Zip.Tests
             Directory.Delete(root, true);
         }
 
-        internal string Write(string name, string content)
+        private string Write(string name, string content)
         {
             string path = Path.Combine(root, name);
             Directory.CreateDirectory(Path.GetDirectoryName(path));
@@ -37,7 +37,7 @@ namespace Zip.Tests
             return path;
         }
 
-        internal static List<string> EntryNames(string zipFile)
+        private static List<string> EntryNames(string zipFile)
         {
             using (ZipFile zip = new ZipFile(zipFile))
             {
@@ -105,18 +105,20 @@ namespace Zip.Tests
             Assert.Equal("y", File.ReadAllText(Path.Combine(output, "folder/sub/y.txt")));
             Assert.Equal("z", File.ReadAllText(Path.Combine(output, "folder/z.log")));
         }
-    
-        private string[] ZipInSubfolders()
+
+        private static readonly string[] Extracted = { "out/a.txt", "out/sub/b.txt", "out/sub/c.txt", "out/sub/deep/d.txt" };
+
+        private string ZipInSubfolders()
         {
             string zipFile = Path.Combine(root, "sub.zip");
             string[] files = { Write("src/a.txt", "a"), Write("src/sub/b.txt", "b"), Write("src/sub/c.txt", "c"), Write("src/sub/deep/d.txt", "d") };
             Compression.ZipFiles(files, zipFile, true, null);
-            return new[] { zipFile, "out/a.txt", "out/sub/b.txt", "out/sub/c.txt", "out/sub/deep/d.txt" };
+            return zipFile;
         }
 
-        private string[] Contents(string[] names)
+        private string[] ExtractedContents()
         {
-            return names.Skip(1).Select(n => File.Exists(Path.Combine(root, n)) ? File.ReadAllText(Path.Combine(root, n)) : "gone").ToArray();
+            return Extracted.Select(n => File.Exists(Path.Combine(root, n)) ? File.ReadAllText(Path.Combine(root, n)) : "gone").ToArray();
         }
 
         private static IEnumerable<Control> Descendants(Control control)
@@ -125,8 +127,8 @@ namespace Zip.Tests
         }
 
         // Runs the action, clicking the buttons named in answers, one on each dialog that opens;
-        // returns how many dialogs opened beyond those answers (each then answered Cancel).
-        private static int Answering(string[] answers, Action action)
+        // fails when an answer is left over or a dialog opens beyond them (that one is answered Cancel).
+        private static void Answering(string[] answers, Action action)
         {
             Queue<string> queue = new Queue<string>(answers);
             int extra = 0;
@@ -150,19 +152,19 @@ namespace Zip.Tests
                 Application.Idle -= click;
             }
             Assert.Empty(queue);
-            return extra;
+            Assert.Equal(0, extra);
         }
 
         [Fact]
         public void UnzipFilesExtractsSubfoldersAndReportsProgress()
         {
-            string[] names = ZipInSubfolders();
+            string zipFile = ZipInSubfolders();
             List<int> indexes = new List<int>();
             ZipProgress last = null;
 
-            Compression.UnzipFiles(names[0], Path.Combine(root, "out"), p => { indexes.Add(p.CurrentIndex); last = p; });
+            Compression.UnzipFiles(zipFile, Path.Combine(root, "out"), p => { indexes.Add(p.CurrentIndex); last = p; });
 
-            Assert.Equal(new[] { "a", "b", "c", "d" }, Contents(names));
+            Assert.Equal(new[] { "a", "b", "c", "d" }, ExtractedContents());
             Assert.Equal(new[] { 1, 2, 3, 4 }, indexes.Distinct());
             Assert.Equal(100, last.Percentage);
         }
@@ -173,16 +175,15 @@ namespace Zip.Tests
         [InlineData("Cancel", "old,old,old,gone")]
         public void UnzipFilesAsksBeforeOverwriting(string answers, string expected)
         {
-            string[] names = ZipInSubfolders();
-            foreach (string name in names.Skip(1).Take(3))
+            string zipFile = ZipInSubfolders();
+            foreach (string name in Extracted.Take(3))
             {
                 Write(name, "old");
             }
 
-            int extra = Answering(answers.Split(','), () => Compression.UnzipFiles(names[0], Path.Combine(root, "out"), null));
+            Answering(answers.Split(','), () => Compression.UnzipFiles(zipFile, Path.Combine(root, "out"), null));
 
-            Assert.Equal(0, extra);
-            Assert.Equal(expected.Split(','), Contents(names));
+            Assert.Equal(expected.Split(','), ExtractedContents());
         }
 
         [Fact]
@@ -198,9 +199,8 @@ namespace Zip.Tests
                 }
             }
 
-            int extra = Answering(new[] { "OK" }, () => Compression.UnzipFiles(zipFile, Path.Combine(root, "out"), null));
+            Answering(new[] { "OK" }, () => Compression.UnzipFiles(zipFile, Path.Combine(root, "out"), null));
 
-            Assert.Equal(0, extra);
             Assert.False(File.Exists(Path.Combine(root, "evil.txt")));
             Assert.Equal("A", File.ReadAllText(Path.Combine(root, "out/good.txt")));
         }
