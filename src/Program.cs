@@ -23,7 +23,7 @@ namespace SQLiteSample
           {
             if (Directory.Exists(item))
             {
-              ZipFile.CreateFromDirectory(item, $"{item}.zip", CompressionLevel.Optimal, true);
+              ZipFile.CreateFromDirectory(item, $"{item.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar)}.zip", CompressionLevel.Optimal, true);
             }
           }
         }

@@ -26,7 +26,7 @@ namespace Zip
 					fileList.Add(fileOrDir);
 				}
 			
-				dirName = Path.GetDirectoryName(fileOrDir); // get dirname
+				dirName = Path.GetDirectoryName(fileOrDir) ?? fileOrDir; // get dirname, a root is its own
 				if (longestSharedPath == null) // first one
 				{
 					longestSharedPath = dirName;
@@ -37,8 +37,9 @@ namespace Zip
 				}
 			}
 
+			longestSharedPath = longestSharedPath ?? ""; // no files given
 			int longestSharedPathLength = longestSharedPath.Length;
-			if (!longestSharedPath.EndsWith(@"\") && longestSharedPath != "") 
+			if (!longestSharedPath.EndsWith(Path.DirectorySeparatorChar.ToString()) && longestSharedPath != "") 
 			{
 				longestSharedPathLength++;
 			}
@@ -149,7 +150,7 @@ namespace Zip
 		private static string determineLongestSharedPath(string pathA, string pathB) 
 		{
 			string longestSharedPath = (pathA.Length < pathB.Length ? pathA : pathB);
-			while (! (pathA.StartsWith(longestSharedPath) && pathB.StartsWith(longestSharedPath))) 
+			while (! (isInFolder(pathA, longestSharedPath) && isInFolder(pathB, longestSharedPath))) 
 			{
 				longestSharedPath = Path.GetDirectoryName(longestSharedPath);
 				if(longestSharedPath == null) {
@@ -157,7 +158,7 @@ namespace Zip
 				}
 				if (longestSharedPath.Length <= 3) 
 				{ // end of line reached C:\\ -- thats it
-					if (pathA.StartsWith(longestSharedPath) && pathB.StartsWith(longestSharedPath))
+					if (isInFolder(pathA, longestSharedPath) && isInFolder(pathB, longestSharedPath))
 					{
 						break; // allow 
 					}
@@ -166,6 +167,15 @@ namespace Zip
 				}
 			}
 			return longestSharedPath;
+		}
+
+		/**
+		 * returns true when path is the folder or lies below it, not when a name in it merely starts alike
+		 */
+		private static bool isInFolder(string path, string folder)
+		{
+			string separator = Path.DirectorySeparatorChar.ToString();
+			return folder == "" || folder.EndsWith(separator) ? path.StartsWith(folder) : (path + separator).StartsWith(folder + separator);
 		}
 
 		/**
@@ -214,12 +224,18 @@ namespace Zip
 			progress.DateTimeStarted = DateTime.Now;
 
 			// first run is necessary to collect all information
-			while ((theEntry = s.GetNextEntry()) != null) 
+			try
 			{
-				progress.TotalFiles++;
-				progress.TotalBytes += theEntry.Size;
+				while ((theEntry = s.GetNextEntry()) != null) 
+				{
+					progress.TotalFiles++;
+					progress.TotalBytes += theEntry.Size;
+				}
 			}
-			s.Close();
+			finally
+			{
+				s.Close();
+			}
 
 			// second run, real extraction: https://forum.icsharpcode.net/topic1267.html
 			s = new ZipInputStream(File.OpenRead(zipFilename));

@@ -21,7 +21,7 @@ namespace Zip.Tests
             Write("a/folder/z.log", "z");
             Write("a/folder/.hidden", "h");
             Write("a/folder/sub/y.txt", "y");
-            Write("b/file.txt", "f");
+            Write("ab/file.txt", "f"); // a and ab start alike but are sibling folders
         }
 
         public void Dispose()
@@ -50,9 +50,11 @@ namespace Zip.Tests
         {
             string folder = Path.Combine(root, "a");
             string missing = Path.Combine(root, "missing");
-            Assembly.Load("SQLiteSample").EntryPoint.Invoke(null, new object[] { new[] { folder, missing } });
+            string endingInSeparator = Path.Combine(root, "ab") + Path.DirectorySeparatorChar;
+            Assembly.Load("SQLiteSample").EntryPoint.Invoke(null, new object[] { new[] { folder, missing, endingInSeparator } });
 
             Assert.Equal(new[] { "a/folder/.hidden", "a/folder/sub/y.txt", "a/folder/x.txt", "a/folder/z.log" }, EntryNames(folder + ".zip"));
+            Assert.Equal(new[] { "ab/file.txt" }, EntryNames(Path.Combine(root, "ab.zip")));
             Assert.False(File.Exists(missing + ".zip"));
         }
 
@@ -61,9 +63,9 @@ namespace Zip.Tests
         {
             string zipFile = Path.Combine(root, "out.zip");
             ZipProgress last = null;
-            Compression.ZipFiles(new[] { Path.Combine(root, "a/folder"), Path.Combine(root, "b/file.txt") }, zipFile, true, p => last = p);
+            Compression.ZipFiles(new[] { Path.Combine(root, "a/folder"), Path.Combine(root, "ab/file.txt") }, zipFile, true, p => last = p);
 
-            Assert.Equal(new[] { "a/folder/sub/y.txt", "a/folder/x.txt", "a/folder/z.log", "b/file.txt" }, EntryNames(zipFile));
+            Assert.Equal(new[] { "a/folder/sub/y.txt", "a/folder/x.txt", "a/folder/z.log", "ab/file.txt" }, EntryNames(zipFile));
             Assert.Equal(100, last.Percentage);
             Assert.Equal(4, last.TotalFiles);
         }

@@ -43,7 +43,7 @@ namespace Zip
 
                 lGzip.Close();
 
-                functionReturnValue = lCompStream.GetBuffer();
+                functionReturnValue = lCompStream.ToArray();
             }
             catch (ApplicationException ex)
             {
@@ -71,6 +71,7 @@ namespace Zip
                 var lGzip = new System.IO.Compression.GZipStream(lCompStream, System.IO.Compression.CompressionMode.Decompress, true);
 
                 var lBinFormat = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+                lBinFormat.Binder = new SurrogateBinder();
 
                 var lSurData = (DataSetSurrogate.DataSetSurrogate)lBinFormat.Deserialize(lGzip);
 
@@ -83,6 +84,24 @@ namespace Zip
 
             return functionReturnValue;
 
+        }
+
+        // Lets UnCompress build only the surrogate and the types that it carries, so that bytes from outside
+        // construct no other object.
+        private class SurrogateBinder : System.Runtime.Serialization.SerializationBinder
+        {
+            private static readonly Type[] lAllowed = { typeof(DataSetSurrogate.DataSetSurrogate), typeof(Type), typeof(Type[]), typeof(object[][]), typeof(DBNull), typeof(Guid), typeof(DateTimeOffset) };
+
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                string lAssembly = new System.Reflection.AssemblyName(assemblyName).Name;
+                bool lSerializationHolder = typeName == "System.UnitySerializationHolder" && lAssembly == typeof(object).Assembly.GetName().Name;
+                if (!lSerializationHolder && !lAllowed.Any(t => t.FullName == typeName && t.Assembly.GetName().Name == lAssembly))
+                {
+                    throw new System.Runtime.Serialization.SerializationException("UnCompress does not read " + typeName + ".");
+                }
+                return null;
+            }
         }
     }
 
