@@ -90,13 +90,13 @@ namespace Zip
         // construct no other object.
         private class SurrogateBinder : System.Runtime.Serialization.SerializationBinder
         {
-            private static readonly Type[] lAllowed = { typeof(DataSetSurrogate.DataSetSurrogate), typeof(Type), typeof(Type[]), typeof(object[][]), typeof(DBNull), typeof(Guid), typeof(DateTimeOffset) };
+            private static readonly Type[] lAllowed = { typeof(DataSetSurrogate.DataSetSurrogate), typeof(Type), typeof(Type[]), typeof(object[][]), typeof(DBNull), typeof(Guid), typeof(DateTimeOffset),
+                typeof(object).Assembly.GetType("System.UnitySerializationHolder") };
 
             public override Type BindToType(string assemblyName, string typeName)
             {
                 string lAssembly = new System.Reflection.AssemblyName(assemblyName).Name;
-                bool lSerializationHolder = typeName == "System.UnitySerializationHolder" && lAssembly == typeof(object).Assembly.GetName().Name;
-                if (!lSerializationHolder && !lAllowed.Any(t => t.FullName == typeName && t.Assembly.GetName().Name == lAssembly))
+                if (!lAllowed.Any(t => t.FullName == typeName && t.Assembly.GetName().Name == lAssembly))
                 {
                     throw new System.Runtime.Serialization.SerializationException("UnCompress does not read " + typeName + ".");
                 }
