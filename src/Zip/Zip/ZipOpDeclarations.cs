@@ -9,5 +9,5 @@ namespace Zip
         Cancel,
     }
 
-    public delegate void ZipProgressHandler(ZipProgress progess);
+    public delegate void ZipProgressHandler(ZipProgress progress);
 }
