@@ -99,7 +99,7 @@ namespace Zip
 					progress.TotalBytesProcessed += read;
 
 					// calculate time left
-					float fPercentage = ((float)progress.TotalBytesProcessed / (float)progress.TotalBytes) * 100;
+					float fPercentage = ((float)progress.TotalBytesProcessed / progress.TotalBytes) * 100;
 					progress.Percentage = (int) fPercentage;
 					TimeSpan timeElapsed = DateTime.Now - progress.DateTimeStarted;
 					if (fPercentage != 0) 
@@ -209,8 +209,7 @@ namespace Zip
 		public static void UnpackZipFile(string filename, string outputPath) 
 		{
 			FastZip fastZip = new FastZip();
-			FastZip.ConfirmOverwriteDelegate confirmOverwriteDelegate = null;
-			fastZip.ExtractZip(filename, outputPath, FastZip.Overwrite.Always, confirmOverwriteDelegate, "", "", false);
+			fastZip.ExtractZip(filename, outputPath, FastZip.Overwrite.Always, null, "", "", false);
 		}
 
 
@@ -322,7 +321,7 @@ namespace Zip
                                 progress.TotalBytesProcessed += size;
 
 								// calculate time left
-								float fPercentage = ((float)progress.TotalBytesProcessed / (float)progress.TotalBytes) * 100;
+								float fPercentage = ((float)progress.TotalBytesProcessed / progress.TotalBytes) * 100;
 								progress.Percentage = (int) fPercentage;
 								TimeSpan timeElapsed = DateTime.Now - progress.DateTimeStarted;
 								if (fPercentage != 0) 
