@@ -45,7 +45,7 @@ namespace Zip
 
                 functionReturnValue = lCompStream.ToArray();
             }
-            catch (ApplicationException ex)
+            catch (ApplicationException)
             {
                 functionReturnValue = null;
             }
@@ -61,7 +61,7 @@ namespace Zip
         //     Dataset 
         public DataSet UnCompress(byte[] data)
         {
-            DataSet functionReturnValue = default(DataSet);
+            DataSet functionReturnValue = null;
             try
             {
 
@@ -77,7 +77,7 @@ namespace Zip
 
                 functionReturnValue = lSurData.ConvertToDataSet();
             }
-            catch (ApplicationException ex)
+            catch (ApplicationException)
             {
                 functionReturnValue = null;
             }
@@ -90,13 +90,13 @@ namespace Zip
         // construct no other object.
         private class SurrogateBinder : System.Runtime.Serialization.SerializationBinder
         {
-            private static readonly Type[] lAllowed = { typeof(DataSetSurrogate.DataSetSurrogate), typeof(Type), typeof(Type[]), typeof(object[][]), typeof(DBNull), typeof(Guid), typeof(DateTimeOffset),
+            private static readonly Type[] allowedTypes = { typeof(DataSetSurrogate.DataSetSurrogate), typeof(Type), typeof(Type[]), typeof(object[][]), typeof(DBNull), typeof(Guid), typeof(DateTimeOffset),
                 typeof(object).Assembly.GetType("System.UnitySerializationHolder") };
 
             public override Type BindToType(string assemblyName, string typeName)
             {
                 string lAssembly = new System.Reflection.AssemblyName(assemblyName).Name;
-                if (!lAllowed.Any(t => t.FullName == typeName && t.Assembly.GetName().Name == lAssembly))
+                if (!allowedTypes.Any(t => t.FullName == typeName && t.Assembly.GetName().Name == lAssembly))
                 {
                     throw new System.Runtime.Serialization.SerializationException("UnCompress does not read " + typeName + ".");
                 }
